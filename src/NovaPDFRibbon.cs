@@ -12,12 +12,66 @@ using System.Windows.Forms;
 using ServiceClient;
 using Microsoft.Win32;
 using System.Linq;
+using System.Runtime.InteropServices;
 using MessageBox = System.Windows.MessageBox;
 
 namespace OutlookAddIn
 {
+    [ComVisible(true)]
     public partial class novaPDFRibbon : RibbonBase
     {
+        #region Fields
+
+        // The positions of the groups in a product's tab, in the order addTab adds them
+        private const int PRINTERS_GROUP_INDEX = 0;
+        private const int LINKS_GROUP_INDEX = 1;
+        private const int STYLES_GROUP_INDEX = 2;
+        private const int DOC_GROUP_INDEX = 3;
+
+        private RibbonTab ribbonTab;
+        private RibbonGroup tabGroup;
+        private RibbonButton tabButton;
+        private RibbonToggleButton linksToggleButton;
+        private RibbonCheckBox ribbonCheckBox;
+        private RibbonDropDown dropDown;
+        private RibbonDropDownItem item;
+        private RibbonDialogLauncher dialogLauncher;
+        private SettingsWindow settings;
+
+        private Outlook.Application application;
+        private Outlook.Inspector inspector;
+        private Outlook.Explorer explorer;
+        private Outlook.MailItem currentItem;
+
+        private int productIndex;
+        private SaveInput PDFInput;
+        private List<StyleData> availableStyles;
+        private string version;
+
+        private ProgressWindow progressWindow;
+        private int progressIndex;
+        private List<Thread> progressThreads;
+        private readonly object printLock = new object();
+        private ContentManager contentManager;
+        private string saveFile;
+
+        private IntPtr printEvent;
+        private IntPtr filePrintCancelEvent;
+        private IntPtr filePrintErrorEvent;
+
+        [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
+        private static extern IntPtr CreateEvent(IntPtr lpEventAttributes, bool bManualReset, bool bInitialState, string lpName);
+        [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
+        private static extern bool ResetEvent(IntPtr hEvent);
+        [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
+        private static extern uint WaitForMultipleObjects(uint nCount, IntPtr[] lpHandles, bool bWaitAll, uint dwMilliseconds);
+        [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
+        private static extern bool CloseHandle(IntPtr hObject);
+        [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
+        private static extern bool ProcessIdToSessionId(uint dwProcessId, out uint pSessionId);
+
+        #endregion Fields
+
         #region Methods
 
         /// <summary>
@@ -706,6 +760,7 @@ namespace OutlookAddIn
                             //get document styles/headings?
                             if (!ProgressWindow.Cancelled && productData.ConvertStyles)
                             {
+                                progressWindow.DescriptionLabel = productData.Languages.GetTranslation("4113");
                                 // With style conversion on but no styles configured, a message box
                                 // is shown on this worker thread. Headings are then skipped, but
                                 // the rest of the conversion continues.
@@ -720,6 +775,7 @@ namespace OutlookAddIn
                             //get bookmarks?
                             if (!ProgressWindow.Cancelled && productData.ConvertBookmarks)
                             {
+                                progressWindow.DescriptionLabel = productData.Languages.GetTranslation("4114");
                                 contentManager.GetDocumentBookmarks(ProgressWindow.Cancelled);
                                 Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "TRACE", "PrintEmail: after getting document bookmarks");
                             }
@@ -728,10 +784,16 @@ namespace OutlookAddIn
                             if (!ProgressWindow.Cancelled && productData.ConvertLinks)
                             {
                                 if (productData.CrossRefLinks || productData.CrossDocLinks || productData.WebLinks)
+                                {
+                                    progressWindow.DescriptionLabel = productData.Languages.GetTranslation("4115");
                                     contentManager.GetDocumentHyperlinks(productData.CrossRefLinks, productData.CrossDocLinks, productData.WebLinks, productData.ChangeFileExt, productData.OpenInNewTab, ProgressWindow.Cancelled);
+                                }
 
                                 if (productData.CrossDocLinks)
+                                {
+                                    progressWindow.DescriptionLabel = productData.Languages.GetTranslation("4116");
                                     contentManager.GetDocumentCrossReferences(ProgressWindow.Cancelled);
+                                }
 
                                 Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "TRACE", "PrintEmail: after getting document links");
                             }
@@ -751,6 +813,7 @@ namespace OutlookAddIn
                                 //get attachments?
                                 if (productData.EmbedAttachments)
                                 {
+                                    progressWindow.DescriptionLabel = productData.Languages.GetTranslation("4117");
                                     //save attachments to temp folder 
                                     contentManager.GetAttachments(mail, novaPDFLocalFolder, ProgressWindow.Cancelled);
 
@@ -874,10 +937,9 @@ namespace OutlookAddIn
                         {
                             string exMsg = ex.Message;
                             Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "PrintEmail: error - before releasing used objects");
-                            // When any step fails, the cleanup receives index, which is the
-                            // 1-based e-mail number, and ReleaseUsedObjects uses it as a position
-                            // in progressThreads.
-                            ReleaseUsedObjects(index);
+                            // When any step fails, the cleanup receives the position of this
+                            // e-mail's thread in progressThreads: index is 1-based.
+                            ReleaseUsedObjects(index - 1);
                         }
                     }
               }
@@ -1044,6 +1106,16 @@ namespace OutlookAddIn
                         Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "TRACE", "ReleaseUsedObjects: error aborting thread with index " + progressThreadIndex.ToString() + " - " + ex.Message);
                     }
                 }
+            }
+
+            try
+            {
+                // Quits Word without saving changes.
+                ContentManager.wordApp.Quit(false);
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "TRACE", "ReleaseUsedObjects: error quitting word - " + ex.Message);
             }
 
             Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "TRACE", "ReleaseUsedObjects: end");
@@ -1753,6 +1825,26 @@ namespace OutlookAddIn
             }
         }
 
+        /// <summary>
+        /// Ribbon load event: takes Outlook's application, saves the settings when it quits and
+        /// builds the products' tabs
+        /// </summary>
+        /// <param name="sender">the ribbon</param>
+        /// <param name="e">the event arguments</param>
+        private void novaPDFRibbon_Load(object sender, RibbonUIEventArgs e)
+        {
+            try
+            {
+                application = Globals.ThisAddIn.Application;
+                ((Outlook.ApplicationEvents_11_Event)application).Quit += new Outlook.ApplicationEvents_11_QuitEventHandler(ThisAddIn_Quit);
+                LoadData();
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "novaPDFRibbon_Load: error - " + ex.Message);
+            }
+        }
+
         #endregion events/handlers
 
         /// <summary>
@@ -1760,6 +1852,7 @@ namespace OutlookAddIn
         /// </summary>      
         private void LoadData()
         {
+            ThisAddIn.LogMonitor = new LogRegistryMonitor();
             try
             {
                 Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "TRACE", "LoadData: start loading data ");

@@ -1,4 +1,7 @@
+using Microsoft.Office.Tools.Outlook;
+using Microsoft.Office.Tools.Ribbon;
 using ServiceClient;
+using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace OutlookAddIn
 {
@@ -17,5 +20,29 @@ namespace OutlookAddIn
         public static bool IsDefaultPrinter;
         public static bool Saved;
         public static bool loadedProductsRegistryData;
+
+        /// <summary>
+        /// The Outlook application that hosts the add-in
+        /// </summary>
+        public Outlook.Application Application;
+
+        /// <summary>
+        /// Called by the host with its factory and its application
+        /// </summary>
+        public ThisAddIn(Factory factory, Outlook.Application application)
+        {
+            Globals.Factory = factory;
+            Application = application;
+            Globals.ThisAddIn = this;
+        }
+
+        /// <summary>
+        /// Creates the add-in's ribbon for the host
+        /// </summary>
+        /// <returns>the ribbons the host loads</returns>
+        public RibbonBase[] CreateRibbonObjects()
+        {
+            return new RibbonBase[] { new novaPDFRibbon() };
+        }
     }
 }
