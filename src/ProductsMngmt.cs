@@ -118,19 +118,19 @@ namespace OutlookAddIn
                                 {
                                     Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(StackFrame.GetFileName()), StackFrame.GetFileLineNumber(), "TRACE", "GetPrintersByProduct: found novaPDF printer : " + printerInfo[i].pPrinterName);
                                     PrinterUtils.OpenPrinter(printerInfo[i].pPrinterName, out hPrinter, IntPtr.Zero);
-                                    // The OEM id is read into a fixed 100-byte buffer. The buffer
-                                    // is shared by every printer in the loop, so a shorter id read
-                                    // after a longer one can keep trailing bytes from the earlier
-                                    // read.
-                                    PrinterUtils.GetPrinterData(hPrinter,
+                                    // The OEM id is read into a fixed 100-byte buffer shared by
+                                    // every printer in the loop, so only the bytes this read
+                                    // reports are taken (none when the read fails), never bytes
+                                    // left from an earlier printer.
+                                    if (PrinterUtils.GetPrinterData(hPrinter,
                                         PrinterUtils.OEM_ID, out drvStatus, buffer,
-                                        100, out needed);
+                                        100, out needed) != 0)
+                                        needed = 0;
 
                                     // The value is UTF-16, so 100 bytes hold at most 50
-                                    // characters. Trailing NUL characters left from the unused
-                                    // part of the buffer are trimmed so that the id can be used in
-                                    // file names.
-                                    string oemID = Encoding.Unicode.GetString(buffer);
+                                    // characters. Its terminating NUL is trimmed so that the id
+                                    // can be used in file names.
+                                    string oemID = Encoding.Unicode.GetString(buffer, 0, (int)needed);
                                     oemID = oemID.TrimEnd(new char[] { '\0' });
                                     Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(StackFrame.GetFileName()), StackFrame.GetFileLineNumber(), "TRACE", "GetPrintersByProduct: oem id is " + oemID);
 
@@ -600,13 +600,14 @@ namespace OutlookAddIn
                             {
                                 Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(StackFrame.GetFileName()), StackFrame.GetFileLineNumber(), "TRACE", "SaveCachedPrinters: found printer " + printerInfo[i].pPrinterName);
                                 PrinterUtils.OpenPrinter(printerInfo[i].pPrinterName, out hPrinter, IntPtr.Zero);
-                                PrinterUtils.GetPrinterData(hPrinter,
+                                if (PrinterUtils.GetPrinterData(hPrinter,
                                     PrinterUtils.OEM_ID, out drvStatus, buffer,
-                                    100, out needed);
+                                    100, out needed) != 0)
+                                    needed = 0;
 
-                                // Trailing NULs are trimmed as in the first pass, using the same
-                                // shared 100-byte buffer.
-                                string oemID = Encoding.Unicode.GetString(buffer).TrimEnd(new char[] { '\0' });
+                                // As in the first pass, only the bytes this read reports are
+                                // taken from the shared buffer and the terminating NUL trimmed.
+                                string oemID = Encoding.Unicode.GetString(buffer, 0, (int)needed).TrimEnd(new char[] { '\0' });
 
                                 //verifies if the printer is remote so that we can use it in multi user environment
                                 string remotePath = GetFolderPath(new KeyValuePair<string, string>(printerInfo[i].pPrinterName, oemID));
