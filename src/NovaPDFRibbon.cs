@@ -1428,6 +1428,56 @@ namespace OutlookAddIn
         }
 
         /// <summary>
+        /// Reads the Word styles of the e-mail editor into availableStyles (type 0 built-in, 1
+        /// custom; styles with an outline level 1..9 are headings of that level and selected) and
+        /// Word's version into version. With setInspector the inspector is taken from the active
+        /// window first: the inspector itself, or from an explorer the first selected e-mail's.
+        /// Returns false when no e-mail editor can be had.
+        /// </summary>
+        private bool GetOutlookStyles(bool setInspector)
+        {
+            try
+            {
+                if (setInspector)
+                {
+                    object activeObj = application.ActiveWindow();
+                    inspector = activeObj as Outlook.Inspector;
+                    if (activeObj is Outlook.Explorer)
+                    {
+                        explorer = activeObj as Outlook.Explorer;
+                        for (int ind = 1; inspector == null && ind <= explorer.Selection.Count; ind++)
+                        {
+                            if (explorer.Selection[ind] is Outlook.MailItem)
+                                inspector = (explorer.Selection[ind] as Outlook.MailItem).GetInspector;
+                        }
+                    }
+                }
+
+                Microsoft.Office.Interop.Word.Document doc = (inspector == null) ? null : inspector.WordEditor as Microsoft.Office.Interop.Word.Document;
+                if (doc == null)
+                {
+                    Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "TRACE", "GetOutlookStyles: no e-mail editor");
+                    return false;
+                }
+
+                availableStyles = new List<StyleData>();
+                foreach (Microsoft.Office.Interop.Word.Style style in doc.Styles)
+                {
+                    // Body text (outline level 10) is no heading; it gets level 1 should it be selected.
+                    uint level = (uint)style.ParagraphFormat.OutlineLevel;
+                    availableStyles.Add(new StyleData { Name = style.NameLocal, Type = style.BuiltIn ? 0 : 1, HeadingLevel = (level <= 9) ? level : 1, IsSelected = (level <= 9) });
+                }
+                version = doc.Application.Version;
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "GetOutlookStyles: error - " + ex.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Opens the print preferences for a printer
         /// </summary>
         /// <param name="sender">the button that raised the event</param>
