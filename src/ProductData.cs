@@ -154,6 +154,7 @@ namespace OutlookAddIn
                 SelectedPrinter = copyFrom.SelectedPrinter;
                 ProductIndex = copyFrom.ProductIndex;
                 EmbedAttachments = copyFrom.EmbedAttachments;
+                ShowPrintersButtons = copyFrom.ShowPrintersButtons;
 
                 //Styles
                 Styles = new List<StyleData>();

@@ -120,12 +120,10 @@ namespace OutlookAddIn
                                     PrinterUtils.OpenPrinter(printerInfo[i].pPrinterName, out hPrinter, IntPtr.Zero);
                                     // The OEM id is read into a fixed 100-byte buffer shared by
                                     // every printer in the loop, so only the bytes this read
-                                    // reports are taken (none when the read fails), never bytes
-                                    // left from an earlier printer.
-                                    if (PrinterUtils.GetPrinterData(hPrinter,
+                                    // reports are taken, never bytes left from an earlier printer.
+                                    PrinterUtils.GetPrinterData(hPrinter,
                                         PrinterUtils.OEM_ID, out drvStatus, buffer,
-                                        100, out needed) != 0)
-                                        needed = 0;
+                                        100, out needed);
 
                                     // The value is UTF-16, so 100 bytes hold at most 50
                                     // characters. Its terminating NUL is trimmed so that the id
@@ -600,10 +598,9 @@ namespace OutlookAddIn
                             {
                                 Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(StackFrame.GetFileName()), StackFrame.GetFileLineNumber(), "TRACE", "SaveCachedPrinters: found printer " + printerInfo[i].pPrinterName);
                                 PrinterUtils.OpenPrinter(printerInfo[i].pPrinterName, out hPrinter, IntPtr.Zero);
-                                if (PrinterUtils.GetPrinterData(hPrinter,
+                                PrinterUtils.GetPrinterData(hPrinter,
                                     PrinterUtils.OEM_ID, out drvStatus, buffer,
-                                    100, out needed) != 0)
-                                    needed = 0;
+                                    100, out needed);
 
                                 // As in the first pass, only the bytes this read reports are
                                 // taken from the shared buffer and the terminating NUL trimmed.

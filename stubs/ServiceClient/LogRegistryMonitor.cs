@@ -21,26 +21,27 @@ namespace ServiceClient
 
         public LogRegistryMonitor()
         {
+            string modules = null;
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(LOG_KEY))
             {
-                if (key == null)
-                    return;
-                IsEnabled = Convert.ToString(key.GetValue("Enabled")) == "1";
-                int moduleID;
-                if (int.TryParse(Convert.ToString(key.GetValue("ModuleID")), out moduleID))
-                    ModuleID = moduleID;
-                string modules = Convert.ToString(key.GetValue("Modules"));
-                if (string.IsNullOrEmpty(modules))
-                    modules = ModuleID.ToString();
-                foreach (string module in modules.Split(','))
+                if (key != null)
                 {
-                    int id;
-                    if (int.TryParse(module.Trim(), out id))
-                        LogModules[id] = true;
+                    IsEnabled = Convert.ToString(key.GetValue("Enabled")) == "1";
+                    int moduleID;
+                    if (int.TryParse(Convert.ToString(key.GetValue("ModuleID")), out moduleID))
+                        ModuleID = moduleID;
+                    modules = Convert.ToString(key.GetValue("Modules"));
+                    string logFile = Convert.ToString(key.GetValue("LogFile"));
+                    if (!string.IsNullOrEmpty(logFile))
+                        Utils.LogClient.FilePath = logFile;
                 }
-                string logFile = Convert.ToString(key.GetValue("LogFile"));
-                if (!string.IsNullOrEmpty(logFile))
-                    Utils.LogClient.FilePath = logFile;
+            }
+            LogModules[ModuleID] = false;
+            foreach (string module in (string.IsNullOrEmpty(modules) ? ModuleID.ToString() : modules).Split(','))
+            {
+                int id;
+                if (int.TryParse(module.Trim(), out id))
+                    LogModules[id] = true;
             }
         }
     }
