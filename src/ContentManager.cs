@@ -744,6 +744,47 @@ namespace OutlookAddIn
         }
 
         /// <summary>
+        /// Gets the page of the range's start and its outer bounds in points: top and left from its
+        /// first character, bottom and right from the end of its last character, so bottom is the
+        /// vertical position of the line the range ends on. A bookmark needs only its top-left
+        /// corner and is never split into lines, so for it bottom and right keep what the caller
+        /// passed in and isMultilined is false. Otherwise isMultilined tells whether the range ends
+        /// on another line than it starts; the bounds then reach left to the start of its last line,
+        /// which begins at the margin. The measurement does not depend on considerShapes, which the
+        /// callers measuring links and shape anchors pass as true.
+        /// </summary>
+        private void GetRangeCoordinates(Microsoft.Office.Interop.Word.Range contentRange, bool isBookmark, bool considerShapes, ref bool isMultilined, ref Int32 pageNumber, ref float top, ref float left, ref float bottom, ref float right)
+        {
+            try
+            {
+                isMultilined = false;
+                if (contentRange != null)
+                {
+                    pageNumber = GetRangePageNumber(contentRange);
+                    GetRawRangeCoordinates(contentRange, isBookmark, ref top, ref left, ref bottom, ref right);
+
+                    // Vertical positions are those of the lines, so an end on another line than the
+                    // start reads a different one.
+                    if (isBookmark == false && bottom != top)
+                    {
+                        isMultilined = true;
+                        float lastLineTop = 0;
+                        float lastLineLeft = left;
+                        float lastLineBottom = 0;
+                        float lastLineRight = 0;
+                        GetRawRangeCoordinates(GetLastLineRange(contentRange), true, ref lastLineTop, ref lastLineLeft, ref lastLineBottom, ref lastLineRight);
+                        if (lastLineLeft < left)
+                            left = lastLineLeft;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, System.IO.Path.GetFileName(StackFrame.GetFileName()), StackFrame.GetFileLineNumber(), "ERROR", "GetRangeCoordinates: error - " + ex.Message);
+            }
+        }
+
+        /// <summary>
         /// Gets page-relative positions in points. Top and left come from the first character;
         /// bottom and right come from the end of the last character, unless only the top-left
         /// corner is requested. Values that are not requested keep whatever the caller passed in.
@@ -1176,6 +1217,81 @@ namespace OutlookAddIn
         }
 
         /// <summary>
+        /// Adds the hyperlinks of one story as links to the pages they appear on. Each is classified
+        /// by AnalyzeHyperlinkAddress, and those of a kind not converted are skipped. A hyperlink on
+        /// text gives one link per line, a hyperlink on a shape one link over the shape. A
+        /// cross-reference points to the first line of the bookmark its sub-address names, or to page
+        /// 0 at 0,0 when the document has no such bookmark. InitPages must have run first.
+        /// </summary>
+        private void GetHyperlinks(Microsoft.Office.Interop.Word.Hyperlinks hyperlinks, WdStoryType storyType, int allStoryRangeHyperlinkCount, bool convertCrossReferenceLinks, bool convertCrossDocumentLinks, bool convertInternetLinks, bool changeFileExtensionToPDF, bool openNewTab, bool cancelled)
+        {
+            try
+            {
+                Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, System.IO.Path.GetFileName(StackFrame.GetFileName()), StackFrame.GetFileLineNumber(), "TRACE", "GetHyperlinks: story " + storyType.ToString() + " holds " + hyperlinks.Count.ToString() + " of " + allStoryRangeHyperlinkCount.ToString() + " hyperlinks");
+
+                foreach (Microsoft.Office.Interop.Word.Hyperlink hyperlink in hyperlinks)
+                {
+                    if (cancelled)
+                        break;
+
+                    string address = string.Empty;
+                    NavigationItemType navigationItemType = NavigationItemType.InternetLink;
+                    bool skipHyperlink = false;
+                    AnalyzeHyperlinkAddress(hyperlink.Address, hyperlink.SubAddress, convertCrossReferenceLinks, convertCrossDocumentLinks, convertInternetLinks, changeFileExtensionToPDF, openNewTab, ref address, ref navigationItemType, ref skipHyperlink);
+                    if (skipHyperlink)
+                        continue;
+
+                    // Reading the shape of a hyperlink on text throws, which leaves shape null.
+                    Microsoft.Office.Interop.Word.Shape shape = null;
+                    try
+                    {
+                        shape = hyperlink.Shape;
+                    }
+                    catch (Exception)
+                    {
+                    }
+
+                    List<NavigationItem> links;
+                    if (shape != null)
+                        links = new List<NavigationItem> { CreateNavigationItemFromShape(shape, navigationItemType) };
+                    else
+                        links = GetNavigationItemsByLine(hyperlink.Range, navigationItemType, true);
+
+                    Int32 destinationPageNumber = 0;
+                    float destinationTop = 0;
+                    float destinationLeft = 0;
+                    if (navigationItemType == NavigationItemType.CrossReferenceLink && document.Bookmarks.Exists(address))
+                    {
+                        object bookmarkName = address;
+                        List<NavigationItem> destinationBookmark = GetNavigationItemsByLine(document.Bookmarks.Item(ref bookmarkName).Range, NavigationItemType.Bookmark, true);
+                        if (destinationBookmark.Count > 0)
+                        {
+                            destinationPageNumber = destinationBookmark[0].PageNumber;
+                            destinationTop = destinationBookmark[0].Top;
+                            destinationLeft = destinationBookmark[0].Left;
+                        }
+                    }
+
+                    foreach (NavigationItem navigationItem in links)
+                    {
+                        // A shape whose item could not be made gives null here.
+                        Link link = navigationItem as Link;
+                        if (link == null)
+                            continue;
+
+                        SetSpecificLinkInfo(link, navigationItemType, destinationPageNumber, destinationTop, destinationLeft, address);
+                        // Same 1-based page to 0-based index rule as for bookmarks.
+                        docProp.Pages[link.PageNumber - 1].Links.Add(link);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, System.IO.Path.GetFileName(StackFrame.GetFileName()), StackFrame.GetFileLineNumber(), "ERROR", "GetHyperlinks: error - " + ex.Message);
+            }
+        }
+
+        /// <summary>
         /// Classifies a hyperlink and builds its target. With no address, it becomes a
         /// cross-reference to subAddress. An address starting with http, www or mailto becomes an
         /// internet link. Anything else is treated as a file and becomes a cross-document link, or
@@ -1352,6 +1468,42 @@ namespace OutlookAddIn
             {
                 Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, System.IO.Path.GetFileName(StackFrame.GetFileName()), StackFrame.GetFileLineNumber(), "ERROR", "SetSpecificLinkInfo: general error - " + ex.Message);
             }            
+        }
+
+        /// <summary>
+        /// Adds the document's cross-reference fields (REF and PAGEREF) as cross-reference links:
+        /// each field's result is the source, and the bookmark its code names, as in
+        /// " REF _Ref123 \h ", is the destination. A field naming no bookmark of the document is
+        /// skipped. InitPages must have run first.
+        /// </summary>
+        internal void GetDocumentCrossReferences(bool cancelled)
+        {
+            try
+            {
+                Microsoft.Office.Interop.Word.Fields fields = document.Fields;
+                Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, System.IO.Path.GetFileName(StackFrame.GetFileName()), StackFrame.GetFileLineNumber(), "TRACE", "GetDocumentCrossReferences: found fields: " + fields.Count.ToString());
+
+                foreach (Microsoft.Office.Interop.Word.Field field in fields)
+                {
+                    if (cancelled)
+                        break;
+
+                    if (field.Type != WdFieldType.wdFieldRef && field.Type != WdFieldType.wdFieldPageRef)
+                        continue;
+
+                    // The code's first word is the field's name and its second the bookmark's.
+                    string[] codeParts = field.Code.Text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (codeParts.Length < 2 || document.Bookmarks.Exists(codeParts[1]) == false)
+                        continue;
+
+                    object bookmarkName = codeParts[1];
+                    CreateCrossReferenceLinks(field.Result, document.Bookmarks.Item(ref bookmarkName).Range, cancelled);
+                }
+            }
+            catch (Exception ex)
+            {
+                Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, System.IO.Path.GetFileName(StackFrame.GetFileName()), StackFrame.GetFileLineNumber(), "ERROR", "GetDocumentCrossReferences: error - " + ex.Message);
+            }
         }
 
         /// <summary>
