@@ -66,7 +66,7 @@ public class LanguagesTests : IDisposable
         "Prilaria", "Office Add-In " + ThisAddIn.MajorVersion, FileName));
 
     /// <summary>The shipped file plus a German (7) and a Swiss German (2055, de-CH) section.</summary>
-    static string WithGerman() => Shipped().Replace("[LanguageInfo]", "[LanguageInfo]\nGermanLanguageId=7\nSwissLanguageId=2055")
+    static string WithGerman() => Shipped().Replace("\n[LanguageInfo]", "\n[LanguageInfo]\nGermanLanguageId=7\nSwissLanguageId=2055")
         + "\n[German]\n301=Als PDF speichern\n4300=%d von %s: &%s %d\n"
         + "\n[Swiss]\n301=Als PDF speichern (CH)\n";
 
