@@ -17,7 +17,7 @@ namespace CryptUtil
         public const string FILE_ENCRYPTION_PASSWORD = "ctm-stand-in-key";
 
         /// <summary>
-        /// Decrypts text made by EncryptString with the same password
+        /// Decrypts text of the format above with the password
         /// </summary>
         public static string DecryptString(string text, string password)
         {
@@ -25,19 +25,6 @@ namespace CryptUtil
             using (Aes aes = Create(password, data.Take(16).ToArray()))
             using (ICryptoTransform decryptor = aes.CreateDecryptor())
                 return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, 16, data.Length - 16));
-        }
-
-        /// <summary>
-        /// Encrypts text for DecryptString: the inverse, for whoever makes a .ctm file
-        /// </summary>
-        public static string EncryptString(string text, string password)
-        {
-            byte[] salt = new byte[16], plain = Encoding.UTF8.GetBytes(text);
-            using (RandomNumberGenerator random = RandomNumberGenerator.Create())
-                random.GetBytes(salt);
-            using (Aes aes = Create(password, salt))
-            using (ICryptoTransform encryptor = aes.CreateEncryptor())
-                return Convert.ToBase64String(salt.Concat(encryptor.TransformFinalBlock(plain, 0, plain.Length)).ToArray());
         }
 
         static Aes Create(string password, byte[] salt)
