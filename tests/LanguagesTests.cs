@@ -18,8 +18,6 @@ public class LanguagesTests : IDisposable
     readonly string productKey;
     readonly string folder;
     readonly string target;
-    readonly string backup;
-    readonly bool createdFolder;
 
     public LanguagesTests()
     {
@@ -29,36 +27,14 @@ public class LanguagesTests : IDisposable
         if (Path.DirectorySeparatorChar == '/')
             folder = folder.Replace('\\', '/');
         target = Path.Combine(folder, FileName);
-        createdFolder = !Directory.Exists(folder);
         Directory.CreateDirectory(folder);
-        if (File.Exists(target))
-        {
-            backup = target + "." + oemID;
-            File.Move(target, backup);
-        }
     }
 
     public void Dispose()
     {
         File.Delete(target);
-        if (backup != null)
-            File.Move(backup, target);
-        else if (createdFolder)
-        {
-            Directory.Delete(folder);
-            string prilaria = Path.GetDirectoryName(folder);
-            if (Directory.GetFileSystemEntries(prilaria).Length == 0)
-                Directory.Delete(prilaria);
-        }
         using (RegistryKey key = Registry.CurrentUser.OpenSubKey(productKey, true))
             key?.DeleteSubKeyTree(oemID, false);
-        // the parent keys too, when the test left them empty
-        for (string k = productKey; k != "SOFTWARE"; k = k.Substring(0, k.LastIndexOf('\\')))
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(k))
-                if (key == null || key.SubKeyCount > 0 || key.ValueCount > 0)
-                    break;
-                else
-                    Registry.CurrentUser.DeleteSubKey(k, false);
     }
 
     /// <summary>The translation file as shipped, from the build output.</summary>
@@ -116,7 +92,7 @@ public class LanguagesTests : IDisposable
         // placeholder stays
         Assert.Equal("1 von 5: _A&B %d", lng.GetTranslation("4300", new List<string> { "1", "5", "A&B" }));
         // the English fallback is filled too; parameters beyond the placeholders are ignored
-        Assert.Equal("Save the e-mail as PDF with the novaPDF printer.", lng.GetTranslation("541", new List<string> { "novaPDF", "x" }));
+        Assert.Equal("Save the e-mail as PDF with the PDF A printer.", lng.GetTranslation("541", new List<string> { "PDF A", "x" }));
         Assert.Equal("_Preferences...", lng.GetTranslation("224"));
     }
 }

@@ -96,8 +96,6 @@ namespace Microsoft.Office.Interop.Outlook
     {
         private readonly List<Attachment> list = new List<Attachment>();
 
-        public int Count => list.Count;
-
         /// <summary>Attaches a file with the name and content given (stand-in only)</summary>
         public Attachment Add(string fileName, byte[] content)
         {

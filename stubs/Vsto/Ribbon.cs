@@ -13,7 +13,6 @@ namespace Microsoft.Office.Tools.Ribbon
 
     public class RibbonControlEventArgs : EventArgs
     {
-        public RibbonControl Control { get; set; }
     }
 
     public class RibbonUIEventArgs : EventArgs
@@ -74,7 +73,7 @@ namespace Microsoft.Office.Tools.Ribbon
         /// <summary>A user clicks the control</summary>
         public virtual void PerformClick()
         {
-            Click?.Invoke(this, new RibbonControlEventArgs { Control = this });
+            Click?.Invoke(this, new RibbonControlEventArgs());
         }
     }
 
@@ -98,7 +97,7 @@ namespace Microsoft.Office.Tools.Ribbon
         public void PerformClick()
         {
             Checked = !Checked;
-            Click?.Invoke(this, new RibbonControlEventArgs { Control = this });
+            Click?.Invoke(this, new RibbonControlEventArgs());
         }
     }
 
@@ -138,7 +137,7 @@ namespace Microsoft.Office.Tools.Ribbon
         public void PerformSelect(int index)
         {
             SelectedItemIndex = index;
-            SelectionChanged?.Invoke(this, new RibbonControlEventArgs { Control = this });
+            SelectionChanged?.Invoke(this, new RibbonControlEventArgs());
         }
     }
 

@@ -554,8 +554,6 @@ namespace Microsoft.Office.Interop.Word
                 list.Add(new Style(name, false, WdOutlineLevel.wdOutlineLevelBodyText));
         }
 
-        public int Count => list.Count;
-        public Style this[int Index] => list[Index - 1];
         public IEnumerator<Style> GetEnumerator() { return list.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
