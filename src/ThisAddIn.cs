@@ -11,7 +11,7 @@ namespace OutlookAddIn
     public partial class ThisAddIn
     {
         public static ProductsMngmt mngmt;
-        public static LogRegistryMonitor LogMonitor;
+        public static LogRegistryMonitor LogMonitor = new LogRegistryMonitor();
         /// <summary>
         /// The add-in's major version, from the assembly version the build file sets
         /// </summary>
