@@ -27,7 +27,7 @@ namespace OutlookAddIn
             product = productData;
             try
             {
-                Text = T(TranslationConstants.SETTINGS_WINDOW_TITLE);
+                Text = GetText(TranslationConstants.SETTINGS_WINDOW_TITLE);
                 FormBorderStyle = FormBorderStyle.FixedDialog;
                 MaximizeBox = MinimizeBox = ShowInTaskbar = false;
                 StartPosition = FormStartPosition.CenterScreen;
@@ -37,8 +37,8 @@ namespace OutlookAddIn
 
                 // printers
                 FlowLayoutPanel page = Page(tabs, TranslationConstants.PRINTERS_TAB_HEADER);
-                RadioButton saveAsPdfRadio = new RadioButton { Text = M(TranslationConstants.SHOW_SAVE_AS_PDF), Checked = !product.ShowPrintersButtons, AutoSize = true };
-                RadioButton printersRadio = new RadioButton { Text = M(TranslationConstants.SHOW_PRINTERS_BUTTONS), Checked = product.ShowPrintersButtons, AutoSize = true };
+                RadioButton saveAsPdfRadio = new RadioButton { Text = GetMnemonicText(TranslationConstants.SHOW_SAVE_AS_PDF), Checked = !product.ShowPrintersButtons, AutoSize = true };
+                RadioButton printersRadio = new RadioButton { Text = GetMnemonicText(TranslationConstants.SHOW_PRINTERS_BUTTONS), Checked = product.ShowPrintersButtons, AutoSize = true };
                 printersRadio.CheckedChanged += (s, e) => product.ShowPrintersButtons = printersRadio.Checked;
                 page.Controls.AddRange(new Control[] { saveAsPdfRadio, printersRadio });
                 FillPrinters(0);
@@ -68,16 +68,16 @@ namespace OutlookAddIn
                 page = Page(tabs, TranslationConstants.BOOKMARKS_TAB_HEADER);
                 Check(page, TranslationConstants.CONVERT_BOOKMARKS_TO_PDF_BOOKMARKS, product.ConvertBookmarks, v => product.ConvertBookmarks = v);
                 Check(page, TranslationConstants.CONVERT_STYLES_TO_PDF_BOOKMARKS, product.ConvertStyles, v => product.ConvertStyles = v);
-                DataGridViewComboBoxColumn levelColumn = new DataGridViewComboBoxColumn { HeaderText = T(TranslationConstants.HEADING_LEVEL), DataPropertyName = "HeadingLevel", ValueType = typeof(uint) };
+                DataGridViewComboBoxColumn levelColumn = new DataGridViewComboBoxColumn { HeaderText = GetText(TranslationConstants.HEADING_LEVEL), DataPropertyName = "HeadingLevel", ValueType = typeof(uint) };
                 for (uint level = 1; level <= 9; level++)
                     levelColumn.Items.Add(level);
                 stylesGrid.Columns.AddRange(new DataGridViewColumn[] {
-                    new DataGridViewCheckBoxColumn { HeaderText = T(TranslationConstants.HEADING), DataPropertyName = "IsSelected", Width = 60 },
-                    new DataGridViewTextBoxColumn { HeaderText = T(TranslationConstants.NAME), DataPropertyName = "Name", ReadOnly = true, Width = 180 },
-                    new DataGridViewTextBoxColumn { HeaderText = T(TranslationConstants.TYPE), DataPropertyName = "Type", ReadOnly = true, Width = 100 },
+                    new DataGridViewCheckBoxColumn { HeaderText = GetText(TranslationConstants.HEADING), DataPropertyName = "IsSelected", Width = 60 },
+                    new DataGridViewTextBoxColumn { HeaderText = GetText(TranslationConstants.NAME), DataPropertyName = "Name", ReadOnly = true, Width = 180 },
+                    new DataGridViewTextBoxColumn { HeaderText = GetText(TranslationConstants.TYPE), DataPropertyName = "Type", ReadOnly = true, Width = 100 },
                     levelColumn });
                 // Type is shown as STANDARD for a built-in style (0) and CUSTOM otherwise.
-                stylesGrid.CellFormatting += (s, e) => { if (e.ColumnIndex == 2 && e.Value is int) { e.Value = T((int)e.Value == 0 ? TranslationConstants.STANDARD : TranslationConstants.CUSTOM); e.FormattingApplied = true; } };
+                stylesGrid.CellFormatting += (s, e) => { if (e.ColumnIndex == 2 && e.Value is int) { e.Value = GetText((int)e.Value == 0 ? TranslationConstants.STANDARD : TranslationConstants.CUSTOM); e.FormattingApplied = true; } };
                 stylesGrid.CurrentCellDirtyStateChanged += (s, e) => stylesGrid.CommitEdit(DataGridViewDataErrorContexts.Commit);
                 stylesGrid.DataSource = product.Styles;
                 page.Controls.Add(stylesGrid);
@@ -95,9 +95,9 @@ namespace OutlookAddIn
                 // header: the product's image and the warning of the page shown
                 string[] warnings = { TranslationConstants.PRINTERS_WARNING, TranslationConstants.LINKS_WARNING, TranslationConstants.STYLES_WARNING, TranslationConstants.DOC_WARNING };
                 DescriptionHeader header = new DescriptionHeader { ImageSource = product.HeaderImage };
-                tabs.SelectedIndexChanged += (s, e) => header.WarningText = T(warnings[tabs.SelectedIndex]);
+                tabs.SelectedIndexChanged += (s, e) => header.WarningText = GetText(warnings[tabs.SelectedIndex]);
                 tabs.SelectedIndex = (pageIndex >= 0 && pageIndex < tabs.TabCount) ? pageIndex : 0;
-                header.WarningText = T(warnings[tabs.SelectedIndex]);
+                header.WarningText = GetText(warnings[tabs.SelectedIndex]);
 
                 FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true, FlowDirection = FlowDirection.RightToLeft };
                 CancelButton = AddButton(bottom, TranslationConstants.CANCEL, DialogResult.Cancel, null);
@@ -117,7 +117,7 @@ namespace OutlookAddIn
         /// <summary>
         /// A text of the product's language.
         /// </summary>
-        private string T(string id)
+        private string GetText(string id)
         {
             return product.Languages.GetTranslation(id);
         }
@@ -126,9 +126,9 @@ namespace OutlookAddIn
         /// A text for a control with a mnemonic: GetTranslation turns '&amp;' into WPF's '_',
         /// which Windows Forms writes as '&amp;'.
         /// </summary>
-        private string M(string id)
+        private string GetMnemonicText(string id)
         {
-            return T(id).Replace('_', '&');
+            return GetText(id).Replace('_', '&');
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace OutlookAddIn
         /// </summary>
         private FlowLayoutPanel Page(TabControl tabs, string id)
         {
-            TabPage tabPage = new TabPage(T(id));
+            TabPage tabPage = new TabPage(GetText(id));
             FlowLayoutPanel panel = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, Padding = new Padding(8) };
             tabPage.Controls.Add(panel);
             tabs.TabPages.Add(tabPage);
@@ -148,7 +148,7 @@ namespace OutlookAddIn
         /// </summary>
         private CheckBox Check(Control parent, string id, bool value, Action<bool> set)
         {
-            CheckBox checkBox = new CheckBox { Text = M(id), Checked = value, AutoSize = true };
+            CheckBox checkBox = new CheckBox { Text = GetMnemonicText(id), Checked = value, AutoSize = true };
             checkBox.CheckedChanged += (s, e) => set(checkBox.Checked);
             parent.Controls.Add(checkBox);
             return checkBox;
@@ -160,7 +160,7 @@ namespace OutlookAddIn
         /// </summary>
         private Button AddButton(Control parent, string id, DialogResult result, EventHandler click)
         {
-            Button button = new Button { Text = M(id), AutoSize = true, DialogResult = result };
+            Button button = new Button { Text = GetMnemonicText(id), AutoSize = true, DialogResult = result };
             if (click != null)
                 button.Click += click;
             parent.Controls.Add(button);
@@ -224,7 +224,7 @@ namespace OutlookAddIn
             catch (Exception ex)
             {
                 Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "PreferencesButton_Click: error printer not available - " + ex.Message);
-                MessageBox.Show(this, T(TranslationConstants.PRINTER_NOT_AVAILABLE), T(TranslationConstants.ERROR), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(this, GetText(TranslationConstants.PRINTER_NOT_AVAILABLE), GetText(TranslationConstants.ERROR), MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
 
