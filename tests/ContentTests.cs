@@ -10,7 +10,6 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
 using OutlookAddIn;
-using ServiceClient;
 using Xunit;
 using Word = Microsoft.Office.Interop.Word;
 using Outlook = Microsoft.Office.Interop.Outlook;
@@ -27,7 +26,6 @@ public class ContentTests
 
     static ContentManager NewManager(Word.Document doc, Outlook.MailItem mail, bool header, SaveInput input, int index)
     {
-        ThisAddIn.LogMonitor = new LogRegistryMonitor();
         ContentManager.wordApp = new Word.Application();
         return new ContentManager(doc, mail, header, input, index);
     }
@@ -178,7 +176,6 @@ public class ContentTests
     [InlineData("file://server/plan.docx", "", true, true, true, true, true, false, NavigationItemType.InternetLink, "file://server/plan.pdf")]
     public void AnalyzeHyperlinkAddress_ClassifiesAndBuildsTarget(string address, string subAddress, bool xref, bool xdoc, bool web, bool changeExt, bool newTab, bool skip, NavigationItemType? type, string expected)
     {
-        ThisAddIn.LogMonitor = new LogRegistryMonitor();
         var cm = (ContentManager)FormatterServices.GetUninitializedObject(typeof(ContentManager));
         object[] args = { address, subAddress, xref, xdoc, web, changeExt, newTab, "", NavigationItemType.Bookmark, false };
         Call(cm, "AnalyzeHyperlinkAddress", args);
@@ -195,7 +192,6 @@ public class ContentTests
     [InlineData(null, null)]
     public void SetDocName_NamesTheTempDocFromTheSubject(string subject, string expected)
     {
-        ThisAddIn.LogMonitor = new LogRegistryMonitor();
         var cm = (ContentManager)FormatterServices.GetUninitializedObject(typeof(ContentManager));
         Call(cm, "SetDocName", new Outlook.MailItem(null) { Subject = subject }, null);
         Assert.Equal(expected == null ? null : expected + ".doc", cm.DocName);
@@ -204,7 +200,6 @@ public class ContentTests
     [Fact]
     public void SetDocName_CutsAt77AndCountsTakenNames()
     {
-        ThisAddIn.LogMonitor = new LogRegistryMonitor();
         var cm = (ContentManager)FormatterServices.GetUninitializedObject(typeof(ContentManager));
         Call(cm, "SetDocName", new Outlook.MailItem(null) { Subject = new string('x', 70) + "RE: zq7defghij" }, null);
         Assert.Equal("zq7.doc", cm.DocName); // 77 characters keep "RE: zq7"; the prefix and all before it go

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.IO;
 using Microsoft.Win32;
 using OutlookAddIn;
-using ServiceClient;
 using Xunit;
 
 [Collection("AddIn statics")]
@@ -21,7 +20,6 @@ public class LanguagesTests : IDisposable
 
     public LanguagesTests()
     {
-        ThisAddIn.LogMonitor = new LogRegistryMonitor();
         productKey = "SOFTWARE\\Prilaria\\" + ProductsMngmt.NOVAPDF + " " + ThisAddIn.MajorVersion;
         folder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\Prilaria\\Office Add-In " + ThisAddIn.MajorVersion;
         if (Path.DirectorySeparatorChar == '/')

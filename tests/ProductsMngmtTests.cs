@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
 using OutlookAddIn;
-using ServiceClient;
 using Xunit;
 
 [Collection("AddIn statics")]
@@ -18,7 +17,6 @@ public class ProductsMngmtTests : IDisposable
 
     public ProductsMngmtTests()
     {
-        ThisAddIn.LogMonitor = new LogRegistryMonitor();
         Directory.CreateDirectory(folder);
         // the constructor needs WPF (List<ProductData>), so the instance is made without it
         mngmt = (ProductsMngmt)FormatterServices.GetUninitializedObject(typeof(ProductsMngmt));
