@@ -15,11 +15,12 @@ namespace OutlookAddIn{
         private FileStream stream;
         private BinaryWriter writer;
         /// <summary>
-        /// Errors are logged rather than thrown, so a failure leaves a partially written file
-        /// behind; the caller gets no signal.
+        /// Errors are logged, and the first one is thrown to the caller once the file is closed,
+        /// so a partially written file is never taken for a finished one.
         /// </summary>
         public void SaveContent(string fileName, DocInfo docInfo, bool convertLinks, bool convertBookmarks, bool addDocInfo)
         {
+            Exception error = null;
             try
             {
                 stream = new FileStream(fileName, FileMode.Create);
@@ -77,18 +78,27 @@ namespace OutlookAddIn{
             catch (Exception ex)
             {
                 ServiceClient.Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, ServiceClient.Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "SaveContent: error - " + ex.Message);
+                error = ex;
             }
-            // Runs even after a failed write so the file handle is released; if the stream could
-            // not be opened, writer is null and this is only logged.
+            // Runs even after a failed write so the file handle is released, also when the flush
+            // fails; if the stream could not be opened, writer is null and this is only logged.
             try
             {
-                writer.Flush();
-                writer.Close();
-                stream.Close();
+                try
+                {
+                    writer.Flush();
+                }
+                finally
+                {
+                    writer.Close();
+                    stream.Close();
+                }
             }catch(Exception ex)
             {
                 ServiceClient.Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, ServiceClient.Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "SaveContent: error - " + ex.Message);
             }
+            if (error != null)
+                throw error;
         }
 
         private void WriteDocProperties(DocInfo docInfo)
@@ -106,13 +116,14 @@ namespace OutlookAddIn{
 
         /// <summary>
         /// Layout: uint character count, then UTF-16LE bytes each replaced by 255 minus the byte;
-        /// "AB" gives 2, then 190 255 189 255. A null string throws and is logged, writing nothing,
-        /// which shifts all later data.
+        /// "AB" gives 2, then 190 255 189 255. A null string is written as an empty one, as the
+        /// size calculations count it.
         /// </summary>
         private void SerializeString(string text)
         {
             try
             {
+                text = text ?? string.Empty;
                 // The count is in characters, not bytes; the reader must double it to get the byte
                 // length.
                 writer.Write((uint)text.Length);
@@ -129,6 +140,7 @@ namespace OutlookAddIn{
             catch (Exception ex)
             {
                 ServiceClient.Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, ServiceClient.Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "SerializeString: error - " + ex.Message);
+                throw;
             }
         }
 
@@ -159,6 +171,7 @@ namespace OutlookAddIn{
             catch (Exception ex)
             {
                 ServiceClient.Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, ServiceClient.Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "SerializePage: error - " + ex.Message);
+                throw;
             }
         }
 
@@ -173,6 +186,7 @@ namespace OutlookAddIn{
             catch (Exception ex)
             {
                 ServiceClient.Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, ServiceClient.Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "SerializeBookmark: error - " + ex.Message);
+                throw;
             }
         }
 
@@ -192,6 +206,7 @@ namespace OutlookAddIn{
             catch(Exception ex)
             {
                 ServiceClient.Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, ServiceClient.Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "SerializeNavigationItem: error - " + ex.Message);
+                throw;
             }
         }
 
@@ -222,6 +237,7 @@ namespace OutlookAddIn{
             catch (Exception ex)
             {
                 ServiceClient.Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, ServiceClient.Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "SerializeLink: error - " + ex.Message);
+                throw;
             }
         }
 
@@ -236,6 +252,7 @@ namespace OutlookAddIn{
             catch (Exception ex)
             {
                 ServiceClient.Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, ServiceClient.Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "SerializeCrossRefLink: error - " + ex.Message);
+                throw;
             }
         }
 
@@ -257,17 +274,18 @@ namespace OutlookAddIn{
         {
             try
             {
-                var fs2 = System.IO.File.Create(filePath);
-                var sw = new System.IO.StreamWriter(fs2, Encoding.Unicode);
-                foreach (var item in attachments)
+                using (var fs2 = System.IO.File.Create(filePath))
+                using (var sw = new System.IO.StreamWriter(fs2, Encoding.Unicode))
                 {
-                    sw.WriteLine(item);
+                    foreach (var item in attachments)
+                    {
+                        sw.WriteLine(item);
+                    }
                 }
-                sw.Close();
-                fs2.Close();
             }catch(Exception ex)
             {
                 ServiceClient.Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, ServiceClient.Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "SaveAttachments: error - " + ex.Message);
+                throw;
             }
         }
 

@@ -135,6 +135,32 @@ public class ContentTests
     }
 
     [Fact]
+    public void SaveContent_NullBookmarkNameWrittenEmpty_AndAFailedSaveReachesTheCaller()
+    {
+        var page = new PageInfo { Bookmarks = new List<Bookmark> { new Bookmark { Text = "A", PageNumber = 1, Level = 2 } }, Links = new List<Link>() };
+        var info = new DocInfo { Pages = new List<PageInfo> { page } };
+        string file = Path.GetTempFileName();
+        try
+        {
+            new ContentWriter().SaveContent(file, info, false, true, false);
+            using (var r = new BinaryReader(File.OpenRead(file)))
+            {
+                r.BaseStream.Position = 44; // (1 page + 2) * 4, then eight empty properties
+                Assert.Equal((1u, false, 1u), (r.ReadUInt32(), r.ReadBoolean(), r.ReadUInt32()));
+                Assert.Equal("A|p1|0,0 |L2|0", $"{Item(r)} {Str(r)}|L{r.ReadUInt32()}|{r.ReadUInt32()}");
+                Assert.Equal(new uint[] { 0, 1, 0 }, new[] { r.ReadUInt32(), r.ReadUInt32(), r.ReadUInt32() });
+                Assert.Equal("nvad01", r.ReadString());
+            }
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+        string missing = Path.Combine(Path.GetTempPath(), "nvtest-" + Guid.NewGuid().ToString("N"), "x.nvi");
+        Assert.ThrowsAny<IOException>(() => new ContentWriter().SaveContent(missing, info, false, true, false));
+    }
+
+    [Fact]
     public void SelectedText_OnlyTheSelectionIsMeasured_AndUnnamedMailTakesIndex()
     {
         var app = new Word.Application();
