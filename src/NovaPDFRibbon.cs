@@ -925,8 +925,8 @@ namespace OutlookAddIn
                                 Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "TRACE", "PrintEmail: after deleting temp files");
                             }
 
-                            //after processing all the emails, if file printed to non default printer, then set back default printer to user initial default
-                            if (index == totalIndex && ThisAddIn.DefaultPrinter != productData.SelectedPrinter)
+                            //after each e-mail (the threads run in no set order and the last selected item need not be an e-mail), if file printed to non default printer, then set back default printer to user initial default
+                            if (ThisAddIn.DefaultPrinter != productData.SelectedPrinter)
                             {
                                 NovaPDFUtils.NovaUtil.PrinterUtils.SetDefaultPrinter(ThisAddIn.DefaultPrinter);
                                 ThisAddIn.IsDefaultPrinter = false;
@@ -1055,9 +1055,9 @@ namespace OutlookAddIn
             try
             {
                 //delete .nvi file                
-                if (File.Exists(saveFile))
+                if (File.Exists(saveFile + ".nvi"))
                 {
-                    File.Delete(saveFile);
+                    File.Delete(saveFile + ".nvi");
                     Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "TRACE", "ReleaseUsedObjects: after deleting save file : " + saveFile);
                 }
             }                
