@@ -124,6 +124,7 @@ namespace OutlookAddIn
                                     PrinterUtils.GetPrinterData(hPrinter,
                                         PrinterUtils.OEM_ID, out drvStatus, buffer,
                                         100, out needed);
+                                    PrinterUtils.ClosePrinter(hPrinter);
 
                                     // The value is UTF-16, so 100 bytes hold at most 50
                                     // characters. Its terminating NUL is trimmed so that the id
@@ -263,6 +264,7 @@ namespace OutlookAddIn
                                         Image iconImage = Image.FromStream(icoMemoryStream, true, true);
                                         // The icon is scaled to 32x32 whatever its original size.
                                         ctmData.Icon = new Bitmap(iconImage, 32, 32);
+                                        iconImage.Dispose();
 
                                         //sets header image
                                         icoMemoryStream = new MemoryStream(convertedIconsAndBitmaps);
@@ -454,10 +456,10 @@ namespace OutlookAddIn
                         {
                             int startOfUserIndex = remoteUser.IndexOf(@"_");
                             userFolder = remoteUser.Substring(startOfUserIndex + 1, remoteUser.Length - startOfUserIndex - 1);
-                            // The result is extended in place. If more than one folder matches the
-                            // computer name, later matches are appended to an already extended
-                            // path. If none match, the bare OEM folder is returned.
+                            // The first folder that matches the computer name is taken. If none
+                            // match, the bare OEM folder is returned.
                             result = result + remoteComputerName + @"_" + userFolder + @"\Config";
+                            break;
                         }
                     }
                 }
@@ -601,6 +603,7 @@ namespace OutlookAddIn
                                 PrinterUtils.GetPrinterData(hPrinter,
                                     PrinterUtils.OEM_ID, out drvStatus, buffer,
                                     100, out needed);
+                                PrinterUtils.ClosePrinter(hPrinter);
 
                                 // As in the first pass, only the bytes this read reports are
                                 // taken from the shared buffer and the terminating NUL trimmed.

@@ -102,7 +102,7 @@ namespace NovaPDFUtils.NovaUtil
             lock (handles)
             {
                 int index = hPrinter.ToInt32() - 1;
-                if (index < 0 || index >= handles.Count)
+                if (index < 0 || index >= handles.Count || handles[index] == null)
                     return ERROR_INVALID_HANDLE;
                 printer = handles[index];
             }
@@ -115,6 +115,21 @@ namespace NovaPDFUtils.NovaUtil
                 return ERROR_MORE_DATA;
             Array.Copy(data, pData, data.Length);
             return 0;
+        }
+
+        /// <summary>
+        /// Releases a handle given by OpenPrinter; a released handle reads nothing more
+        /// </summary>
+        public static bool ClosePrinter(IntPtr hPrinter)
+        {
+            lock (handles)
+            {
+                int index = hPrinter.ToInt32() - 1;
+                if (index < 0 || index >= handles.Count || handles[index] == null)
+                    return false;
+                handles[index] = null;
+            }
+            return true;
         }
 
         /// <summary>
