@@ -72,8 +72,8 @@ namespace OutlookAddIn
                     bool copiedSuccesfully = false;
                     // The counter starts at -1 and the guard is tries < 10, so there are at most
                     // 11 attempts. With a 500 ms pause after each COM failure, the worst case
-                    // waits about 5.5 seconds. If every attempt fails, the loop ends without a
-                    // signal and the Open below runs on whatever is at TempDocName.
+                    // waits about 5.5 seconds. If every attempt fails, the last failure reaches
+                    // the outer catch, so nothing is opened from TempDocName.
                     int tries = -1;
                     while (!copiedSuccesfully && tries < 10)
                     {
@@ -122,7 +122,7 @@ namespace OutlookAddIn
 
                             copiedSuccesfully = true;
                         }
-                        catch (COMException)
+                        catch (COMException) when (tries < 10)
                         {
                             Thread.Sleep(500);
                             copiedSuccesfully = false;
@@ -166,7 +166,7 @@ namespace OutlookAddIn
 
                             opendSuccesfully = true;
                         }
-                        catch (COMException)
+                        catch (COMException) when (tries < 10)
                         {
                             Thread.Sleep(500);
                             opendSuccesfully = false;
@@ -175,8 +175,9 @@ namespace OutlookAddIn
                 }
 
                 // The temp file is reopened in the hidden instance so that all later layout
-                // queries run there, away from the user's window. If this fails, document keeps
-                // its previous value, which can be null or left over from an earlier instance.
+                // queries run there, away from the user's window. If this fails, document is null,
+                // never left over from an earlier instance.
+                document = null;
                 try
                 {
                     Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, System.IO.Path.GetFileName(StackFrame.GetFileName()), StackFrame.GetFileLineNumber(), "TRACE", "ContentManager: try opening doc " + TempDocName);
@@ -1343,8 +1344,14 @@ namespace OutlookAddIn
                             return;
                         }
 
+                        // The extension is changed on the address alone, so the anchor is kept.
                         if (changeFileExtensionToPDF)
+                        {
+                            strUpdatedAddress = address;
                             ChangeFileExtensionToPDF(ref strUpdatedAddress);
+                            if (string.IsNullOrEmpty(subAddress) == false)
+                                strUpdatedAddress += "#" + subAddress;
+                        }
 
                         if (openNewTab)
                         {

@@ -13,7 +13,7 @@ namespace OutlookAddIn
 {
     public partial class Languages
     {
-        private static readonly StackFrame StackFrame = new StackFrame();
+        private static readonly StackFrame StackFrame = new StackFrame(true);
         private string oemID;
         [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
         private static extern ushort GetUserDefaultUILanguage();
@@ -89,6 +89,7 @@ namespace OutlookAddIn
                             useRegionalSettings = true;
                         }
                     }                    
+                    key.Close();
                 }
                 if (useRegionalSettings)
                 {

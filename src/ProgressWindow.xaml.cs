@@ -147,12 +147,13 @@ namespace OutlookAddIn
     {
         /// <summary>
         /// Expects InfoLabel, CurrentDocIndex and DocsCount in that order and gives "label
-        /// index/count", e.g. "Saving 2/5". While any of them is unset it yields an empty string.
+        /// index/count", e.g. "Saving 2/5". While any of them is unset, or the label is null, it
+        /// yields an empty string.
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             if (values != null)
-                if (values[0]!=DependencyProperty.UnsetValue && values[1] != DependencyProperty.UnsetValue && values[2] != DependencyProperty.UnsetValue)
+                if (values[0] != null && values[0]!=DependencyProperty.UnsetValue && values[1] != DependencyProperty.UnsetValue && values[2] != DependencyProperty.UnsetValue)
                 {
                     return values[0].ToString() + " " + values[1].ToString() + "/" + values[2].ToString();
                 }
