@@ -86,7 +86,7 @@ namespace OutlookAddIn
         public string URI { get; set; }
         internal override uint GetSize()
         {
-            return (uint)(base.GetSize() + (uint)(URI.Length * 2) + 4);
+            return base.GetSize() + (uint)(URI.Length * 2) + 4;
         }
         public override NavigationItemType GetLinkType()
         {

@@ -132,7 +132,7 @@ namespace OutlookAddIn{
                     byte[] textByte = Encoding.Unicode.GetBytes(text);
                     for (int i = 0; i < textByte.Length; i++)
                     {
-                        textByte[i] = (byte)(255-(uint)textByte[i]);
+                        textByte[i] = (byte)(255-textByte[i]);
                     }
                     writer.Write(textByte);
                 }
@@ -200,8 +200,8 @@ namespace OutlookAddIn{
             {
                 SerializeString(item.Text);
                 writer.Write((uint)item.PageNumber);
-                writer.Write((float)item.Top);
-                writer.Write((float)item.Left);
+                writer.Write(item.Top);
+                writer.Write(item.Left);
             }
             catch(Exception ex)
             {
@@ -219,8 +219,8 @@ namespace OutlookAddIn{
             try
             {
                 SerializeNavigationItem(link);
-                writer.Write((float)link.Bottom);
-                writer.Write((float)link.Right);
+                writer.Write(link.Bottom);
+                writer.Write(link.Right);
                 switch (link.GetLinkType())
                 {
                     case NavigationItemType.CrossReferenceLink:
@@ -246,8 +246,8 @@ namespace OutlookAddIn{
             try
             {
                 writer.Write((uint)link.DestinationPageNumber);
-                writer.Write((float)link.DestinationTop);
-                writer.Write((float)link.DestinationLeft);
+                writer.Write(link.DestinationTop);
+                writer.Write(link.DestinationLeft);
             }
             catch (Exception ex)
             {
@@ -274,8 +274,8 @@ namespace OutlookAddIn{
         {
             try
             {
-                using (var fs2 = System.IO.File.Create(filePath))
-                using (var sw = new System.IO.StreamWriter(fs2, Encoding.Unicode))
+                using (var file = System.IO.File.Create(filePath))
+                using (var sw = new System.IO.StreamWriter(file, Encoding.Unicode))
                 {
                     foreach (var item in attachments)
                     {

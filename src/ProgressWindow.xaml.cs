@@ -135,9 +135,8 @@ namespace OutlookAddIn
             {
                 ContentManager.wordApp.Quit(false);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string error = ex.Message;
             }
             this.Close();
         }
