@@ -28,7 +28,7 @@ namespace OutlookAddIn
         private string version;
 
         private string language;
-        private Hashtable currenLngTranslations;
+        private Hashtable currentLngTranslations;
         private Hashtable englishTranslations;
         private string languageFeature;
         private bool allLng;
@@ -162,7 +162,7 @@ namespace OutlookAddIn
                 englishTranslations = GetTranslationsForLanguage("en");
                 // For English both fields refer to the same table, so fallback lookups return the
                 // same result.
-                currenLngTranslations = language.ToLower() != "en" ? currenLngTranslations = GetTranslationsForLanguage(language) : englishTranslations;
+                currentLngTranslations = language.ToLower() != "en" ? GetTranslationsForLanguage(language) : englishTranslations;
                 ServiceClient.Utils.WriteLog(ThisAddIn.LogMonitor.LogModules,
                                                     ThisAddIn.LogMonitor.ModuleID,
                                                     ThisAddIn.LogMonitor.IsEnabled,
@@ -371,7 +371,7 @@ namespace OutlookAddIn
             string translatedString = string.Empty;
             try
             {
-                translatedString = currenLngTranslations[stringID].ToString();
+                translatedString = currentLngTranslations[stringID].ToString();
             }
             catch (Exception)
             {
