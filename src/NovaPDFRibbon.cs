@@ -724,7 +724,7 @@ namespace OutlookAddIn
         /// <param name="productData"></param>
         /// <param name="doc"></param>
         /// <param name="mail"></param>
-        private void PrintEmail(ProductData productData, Microsoft.Office.Interop.Word.Document doc, Outlook.MailItem mail, int index, int totalIndex)
+        private void PrintEmail(ProductData productData, Microsoft.Office.Interop.Word.Document doc, Outlook.MailItem mail, int index, int totalCount)
         {
             try
             {
@@ -871,8 +871,8 @@ namespace OutlookAddIn
                                     CreatePrintEvent(productData);
                                     Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "TRACE", "PrintEmail: after creating print events");
 
-                                    //increase the progress window by 50/totalIndex, so to show that the file has been generated and we are now in print 
-                                    progressWindow.ProgressValue += 50 / totalIndex;
+                                    //increase the progress window by 50/totalCount, so to show that the file has been generated and we are now in print 
+                                    progressWindow.ProgressValue += 50 / totalCount;
 
                                     //Due to a bug in unmanaged code, when the print operation is done on the same thread as the main application or the database saving thread
                                     //the multiple instaces of the print operations would stall, waiting for data to return from the unmanaged code
@@ -886,10 +886,10 @@ namespace OutlookAddIn
                                     WaitForMultipleObjects(3, new IntPtr[] { printEvent, filePrintCancelEvent, filePrintErrorEvent }, false, 60000);
 
                                     //after printing, assign to the progress bar what remains from the current 50 (the other 50 that have been reserved for PDF file generation)
-                                    if (index == totalIndex)
+                                    if (index == totalCount)
                                         progressWindow.ProgressValue = 100;
                                     else
-                                        progressWindow.ProgressValue += 50 / totalIndex;
+                                        progressWindow.ProgressValue += 50 / totalCount;
 
                                     //close print event                                
                                     CloseHandle(printEvent);
@@ -916,9 +916,8 @@ namespace OutlookAddIn
 
                                     Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "TRACE", "PrintEmail: after quiting word app");
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
-                                    string msg = ex.Message;
                                 }
 
                                 ContentManager.DeleteTempFiles();
@@ -933,9 +932,8 @@ namespace OutlookAddIn
                                 Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "TRACE", "PrintEmail: after setting back default printer to " + ThisAddIn.DefaultPrinter);
                             }
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
-                            string exMsg = ex.Message;
                             Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "ERROR", "PrintEmail: error - before releasing used objects");
                             // When any step fails, the cleanup receives the position of this
                             // e-mail's thread in progressThreads: index is 1-based.
@@ -1128,7 +1126,7 @@ namespace OutlookAddIn
         /// <param name="e">the ribbon event args</param>
         private void settingsButton_Click(object sender, RibbonControlEventArgs e)
         {
-            int tabIndex;
+            int groupIndex;
 
             try
             {
@@ -1138,11 +1136,11 @@ namespace OutlookAddIn
                 {
                     productIndex = Convert.ToInt32((((sender as RibbonButton).Parent as RibbonGroup).Parent as RibbonTab).ControlId.OfficeId);
                     Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame().GetFileName()), new StackFrame().GetFileLineNumber(), "TRACE", "settingsButton_Click: product index - " + productIndex.ToString());
-                    // A ribbon button opens the settings at group 0, unless it is the styles
+                    // A ribbon button opens the settings at the printers group, unless it is the styles
                     // button, which opens on the styles page. The decision rests on the
                     // "SettingsButton" name prefix that addTab assigns.
-                    tabIndex = (sender as RibbonButton).Name.StartsWith("SettingsButton") ? 0 : STYLES_GROUP_INDEX;
-                    Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame().GetFileName()), new StackFrame().GetFileLineNumber(), "TRACE", "settingsButton_Click: group index - " + tabIndex.ToString());
+                    groupIndex = (sender as RibbonButton).Name.StartsWith("SettingsButton") ? PRINTERS_GROUP_INDEX : STYLES_GROUP_INDEX;
+                    Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame().GetFileName()), new StackFrame().GetFileLineNumber(), "TRACE", "settingsButton_Click: group index - " + groupIndex.ToString());
                 }
                 else
                 {
@@ -1153,8 +1151,8 @@ namespace OutlookAddIn
                     // The group's position in its tab is passed as the page index. This relies on
                     // addTab adding groups in a fixed order: printers, links, styles, document,
                     // options.
-                    tabIndex = ((sender as RibbonGroup).Parent as RibbonTab).Groups.IndexOf(sender as RibbonGroup);
-                    Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame().GetFileName()), new StackFrame().GetFileLineNumber(), "TRACE", "settingsButton_Click: group index - " + tabIndex.ToString());
+                    groupIndex = ((sender as RibbonGroup).Parent as RibbonTab).Groups.IndexOf(sender as RibbonGroup);
+                    Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame().GetFileName()), new StackFrame().GetFileLineNumber(), "TRACE", "settingsButton_Click: group index - " + groupIndex.ToString());
                 }
 
                 if (LoadStyles(true)) //load word styles/outlook also if everything went well
@@ -1168,7 +1166,7 @@ namespace OutlookAddIn
 
                     Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame().GetFileName()), new StackFrame().GetFileLineNumber(), "TRACE", "settingsButton_Click: before opening Options window");
 
-                    settings = new SettingsWindow(ThisAddIn.mngmt.Products[productIndex - 1], tabIndex);
+                    settings = new SettingsWindow(ThisAddIn.mngmt.Products[productIndex - 1], groupIndex);
                     settings.ShowDialog();
 
                     if (settings.DialogResult == DialogResult.OK)
@@ -1907,10 +1905,10 @@ namespace OutlookAddIn
             {
                 Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "TRACE", "LoadData: start loading data ");
 
-                // wasNull ends up false only when the manager was created in this call. Only in
+                // managerExisted ends up false only when the manager was created in this call. Only in
                 // that case are registry data read and Refresh handlers attached, so a later
                 // ribbon load adds tabs without attaching handlers twice.
-                bool wasNull = true;
+                bool managerExisted = true;
                 //load products only the first time add ins is loaded
                 if (ThisAddIn.mngmt == null)
                 {
@@ -1929,7 +1927,7 @@ namespace OutlookAddIn
                     // handler must save them.
                     ThisAddIn.Saved = false; //we need to save registry data since there is new data
 
-                    wasNull = false;
+                    managerExisted = false;
                 }
 
                 if (ThisAddIn.mngmt != null && ThisAddIn.mngmt.Products != null && ThisAddIn.mngmt.Products.Count > 0)
@@ -1938,7 +1936,7 @@ namespace OutlookAddIn
 
                     for (int index = 0; index < ThisAddIn.mngmt.Products.Count; index++)
                     {
-                        if (!wasNull) //if it was null before, data has already been loaded
+                        if (!managerExisted) //if it was null before, data has already been loaded
                         {
                             Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, Path.GetFileName(new StackFrame(true).GetFileName()), new StackFrame(true).GetFileLineNumber(), "TRACE", "LoadData: first run so read data from registry");
 
