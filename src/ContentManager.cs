@@ -142,7 +142,6 @@ namespace OutlookAddIn
                         {
                             // This saves the caller's own document, not a copy, under the
                             // temporary path.
-                            Microsoft.Office.Interop.Word.Document d = doc;
                             object saveLocation = TempDocName;
                             object dummyValue = System.Type.Missing;
                             object saveAsFormat = System.Type.Missing;
@@ -161,7 +160,7 @@ namespace OutlookAddIn
                             object allowSpaceCjkLatin = System.Type.Missing;
                             // After this call the caller's document object is associated with the
                             // temp file.
-                            d.SaveAs2(saveLocation, addToRecentFiles, dummyValue, addToRecentFiles, embedFonts, allowSubstitutions, lockComments, password, addToMru, writePassword, readOnlyRecommended, allowSpaceCjkLatin, saveAsFormat, insertLineBreaks, encoding, embedLinguisticData, format);
+                            doc.SaveAs2(saveLocation, addToRecentFiles, dummyValue, addToRecentFiles, embedFonts, allowSubstitutions, lockComments, password, addToMru, writePassword, readOnlyRecommended, allowSpaceCjkLatin, saveAsFormat, insertLineBreaks, encoding, embedLinguisticData, format);
                             Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, System.IO.Path.GetFileName(StackFrame.GetFileName()), StackFrame.GetFileLineNumber(), "TRACE", "ContentManager: will print the selected email, saved in " + TempDocName);
 
                             opendSuccesfully = true;
@@ -236,9 +235,8 @@ namespace OutlookAddIn
 
                 object startPos = 0;
                 object endPos = 0;
-                string strRange = Environment.NewLine;
                 // An empty line goes in first, to separate the header from the message body.
-                document.Range(ref startPos, ref endPos).Text = strRange;
+                document.Range(ref startPos, ref endPos).Text = Environment.NewLine;
 
                 // Every AddHeaderComponent call inserts at position 0, so each new line lands
                 // above the previous ones. The final order from the top is therefore From, Sent,
@@ -356,7 +354,7 @@ namespace OutlookAddIn
                 r1.Bold = 0;
                 // The style is set after the font settings. The font values are on the same range,
                 // so this order is kept in the label step below as well.
-                object docStyle = (object)Microsoft.Office.Interop.Word.WdBuiltinStyle.wdStyleNormal;
+                object docStyle = Microsoft.Office.Interop.Word.WdBuiltinStyle.wdStyleNormal;
                 r1.set_Style(ref docStyle);
                 r1.ParagraphFormat.SpaceAfter = 0.0f;
                 r1.ParagraphFormat.SpaceBefore = 0.0f;
@@ -374,7 +372,7 @@ namespace OutlookAddIn
                 r1.Bold = 1;
                 // fieldLength is reused here as the style argument. Its earlier role as a range
                 // position ended with the Range call above.
-                fieldLength = (object)Microsoft.Office.Interop.Word.WdBuiltinStyle.wdStyleNormal;
+                fieldLength = Microsoft.Office.Interop.Word.WdBuiltinStyle.wdStyleNormal;
                 r1.set_Style(ref fieldLength);
                 r1.ParagraphFormat.SpaceAfter = 0.0f;
                 r1.ParagraphFormat.SpaceBefore = 0.0f;
@@ -800,18 +798,15 @@ namespace OutlookAddIn
                     Microsoft.Office.Interop.Word.Range firstCharRange = chars.First;
                     Microsoft.Office.Interop.Word.Range lastCharRange = null;
 
-                    // This is the same COM object as firstCharRange, not a copy. The collapse
-                    // therefore also shrinks firstCharRange to its starting point. The same
+                    // The collapse shrinks firstCharRange to its starting point. The same
                     // applies to lastCharRange below.
-                    Microsoft.Office.Interop.Word.Range firstCharRangeLocal = firstCharRange;
-                    object oCollapseStart = (object)Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseStart;
-                    firstCharRangeLocal.Collapse(ref oCollapseStart);
+                    object oCollapseStart = Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseStart;
+                    firstCharRange.Collapse(ref oCollapseStart);
                     if (returnOnlyTopLeft == false)
                     {
                         lastCharRange = chars.Last;
-                        Microsoft.Office.Interop.Word.Range lastCharRangeLocal = lastCharRange;
-                        oCollapseStart = (object)Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseEnd;
-                        lastCharRangeLocal.Collapse(ref oCollapseStart);
+                        object oCollapseEnd = Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseEnd;
+                        lastCharRange.Collapse(ref oCollapseEnd);
                     }
 
                     // In the main text story the position is read through the selection, which
@@ -873,9 +868,8 @@ namespace OutlookAddIn
                 if (contentRange.StoryType == WdStoryType.wdMainTextStory)
                 {
                     Microsoft.Office.Interop.Word.Range lastChar = contentRange.Characters.Last;
-                    Microsoft.Office.Interop.Word.Range lastCharLocal = lastChar;
-                    object oCollapseStart = (object)Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseEnd;
-                    lastCharLocal.Collapse(ref oCollapseStart);
+                    object oCollapseEnd = Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseEnd;
+                    lastChar.Collapse(ref oCollapseEnd);
                     // Going back one line and then forward one line lands at the start of the line
                     // that holds the last character.
                     lastLineRange = lastChar.GoToPrevious(Microsoft.Office.Interop.Word.WdGoToItem.wdGoToLine).GoToNext(Microsoft.Office.Interop.Word.WdGoToItem.wdGoToLine);
@@ -914,22 +908,19 @@ namespace OutlookAddIn
                 Microsoft.Office.Interop.Word.Range contentRangeDup = contentRange.Duplicate;
                 if (isFirstLine)
                 {
-                    Microsoft.Office.Interop.Word.Range contentRangeDupLocal = contentRangeDup;
-                    object oCollapseStart = (object)Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseStart;
-                    contentRangeDupLocal.Collapse(ref oCollapseStart);
+                    object oCollapseStart = Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseStart;
+                    contentRangeDup.Collapse(ref oCollapseStart);
                 }
                 else
                 {
-                    Microsoft.Office.Interop.Word.Range contentRangeDupLocal = contentRangeDup;
-                    object wdCharacter = (object)Microsoft.Office.Interop.Word.WdUnits.wdCharacter;
-                    object oOne = (object)(long)1;
+                    object wdCharacter = Microsoft.Office.Interop.Word.WdUnits.wdCharacter;
+                    object oOne = (long)1;
                     // Extending the end by one character and then collapsing to the end places the
                     // start point one character past the previous line. This skips the position
                     // where that line ended.
-                    contentRangeDupLocal.MoveEnd(ref wdCharacter, ref oOne);
-                    Microsoft.Office.Interop.Word.Range contentRangeDup2Local = contentRangeDup;
-                    object oCollapseEnd = (object)Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseEnd;
-                    contentRangeDup2Local.Collapse(ref oCollapseEnd);
+                    contentRangeDup.MoveEnd(ref wdCharacter, ref oOne);
+                    object oCollapseEnd = Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseEnd;
+                    contentRangeDup.Collapse(ref oCollapseEnd);
                 }
 
                 if (contentRangeDup.StoryType == Microsoft.Office.Interop.Word.WdStoryType.wdMainTextStory)
@@ -1006,9 +997,8 @@ namespace OutlookAddIn
                 if(contentRange != null)
                 {
                     Microsoft.Office.Interop.Word.Range contentRangeDup = contentRange.Duplicate;
-                    Microsoft.Office.Interop.Word.Range contentRangeDupLocal = contentRangeDup;
                     object oCollapseStart = Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseStart;
-                    contentRangeDupLocal.Collapse(ref oCollapseStart);
+                    contentRangeDup.Collapse(ref oCollapseStart);
                     // The duplicate is collapsed first, so the active end is the start of the
                     // range. A range that crosses a page break therefore reports its first page.
                     pageNumber = contentRangeDup.Information[Microsoft.Office.Interop.Word.WdInformation.wdActiveEndPageNumber];
