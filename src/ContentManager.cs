@@ -131,11 +131,11 @@ namespace OutlookAddIn
                 }
                 else
                 {
-                    bool opendSuccesfully = false;
+                    bool savedSuccessfully = false;
                     int tries = -1;
                     // Same retry rule as the selected-text branch: at most 11 attempts with 500 ms
                     // pauses.
-                    while (!opendSuccesfully && tries < 10)
+                    while (!savedSuccessfully && tries < 10)
                     {
                         tries++;
                         try
@@ -163,12 +163,12 @@ namespace OutlookAddIn
                             doc.SaveAs2(saveLocation, addToRecentFiles, dummyValue, addToRecentFiles, embedFonts, allowSubstitutions, lockComments, password, addToMru, writePassword, readOnlyRecommended, allowSpaceCjkLatin, saveAsFormat, insertLineBreaks, encoding, embedLinguisticData, format);
                             Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, System.IO.Path.GetFileName(StackFrame.GetFileName()), StackFrame.GetFileLineNumber(), "TRACE", "ContentManager: will print the selected email, saved in " + TempDocName);
 
-                            opendSuccesfully = true;
+                            savedSuccessfully = true;
                         }
                         catch (COMException) when (tries < 10)
                         {
                             Thread.Sleep(500);
-                            opendSuccesfully = false;
+                            savedSuccessfully = false;
                         }
                     }
                 }
@@ -340,43 +340,41 @@ namespace OutlookAddIn
             {
                 Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, System.IO.Path.GetFileName(StackFrame.GetFileName()), StackFrame.GetFileLineNumber(), "TRACE", "AddHeaderComponent: adding header comp");
 
-                object fieldLength = 0;
-                object dummyLength = 0;
+                object startPos = 0;
+                object endPos = 0;
                 // A range from 0 to 0 is the insertion point. Assigning its Text widens it to
                 // exactly the inserted characters, so the formatting below applies to the new line
                 // only.
-                Microsoft.Office.Interop.Word.Range r1 = document.Range(ref fieldLength, ref dummyLength);
-                r1.Text = field + text + Environment.NewLine;
-                r1.Underline = WdUnderline.wdUnderlineNone;
-                r1.Font.Size = 10;
-                r1.Font.Name = "Segoe UI";
-                r1.Font.Color = WdColor.wdColorBlack;
-                r1.Bold = 0;
+                Microsoft.Office.Interop.Word.Range headerRange = document.Range(ref startPos, ref endPos);
+                headerRange.Text = field + text + Environment.NewLine;
+                headerRange.Underline = WdUnderline.wdUnderlineNone;
+                headerRange.Font.Size = 10;
+                headerRange.Font.Name = "Segoe UI";
+                headerRange.Font.Color = WdColor.wdColorBlack;
+                headerRange.Bold = 0;
                 // The style is set after the font settings. The font values are on the same range,
                 // so this order is kept in the label step below as well.
                 object docStyle = Microsoft.Office.Interop.Word.WdBuiltinStyle.wdStyleNormal;
-                r1.set_Style(ref docStyle);
-                r1.ParagraphFormat.SpaceAfter = 0.0f;
-                r1.ParagraphFormat.SpaceBefore = 0.0f;
-                r1.ParagraphFormat.LineSpacingRule = WdLineSpacing.wdLineSpaceSingle;
+                headerRange.set_Style(ref docStyle);
+                headerRange.ParagraphFormat.SpaceAfter = 0.0f;
+                headerRange.ParagraphFormat.SpaceBefore = 0.0f;
+                headerRange.ParagraphFormat.LineSpacingRule = WdLineSpacing.wdLineSpaceSingle;
 
                 object fieldStart = 0;
                 // Only the label is covered. For "Subject:  " this is characters 0 to 10, and the
                 // text after it keeps the 10 pt regular formatting.
                 object fieldEnd = field.Length;
-                r1 = document.Range(ref fieldStart, ref fieldEnd);
-                r1.Underline = WdUnderline.wdUnderlineNone;
-                r1.Font.Size = 12;
-                r1.Font.Name = "Segoe UI";
-                r1.Font.Color = WdColor.wdColorBlack;
-                r1.Bold = 1;
-                // fieldLength is reused here as the style argument. Its earlier role as a range
-                // position ended with the Range call above.
-                fieldLength = Microsoft.Office.Interop.Word.WdBuiltinStyle.wdStyleNormal;
-                r1.set_Style(ref fieldLength);
-                r1.ParagraphFormat.SpaceAfter = 0.0f;
-                r1.ParagraphFormat.SpaceBefore = 0.0f;
-                r1.ParagraphFormat.LineSpacingRule = Microsoft.Office.Interop.Word.WdLineSpacing.wdLineSpaceSingle;
+                headerRange = document.Range(ref fieldStart, ref fieldEnd);
+                headerRange.Underline = WdUnderline.wdUnderlineNone;
+                headerRange.Font.Size = 12;
+                headerRange.Font.Name = "Segoe UI";
+                headerRange.Font.Color = WdColor.wdColorBlack;
+                headerRange.Bold = 1;
+                object labelStyle = Microsoft.Office.Interop.Word.WdBuiltinStyle.wdStyleNormal;
+                headerRange.set_Style(ref labelStyle);
+                headerRange.ParagraphFormat.SpaceAfter = 0.0f;
+                headerRange.ParagraphFormat.SpaceBefore = 0.0f;
+                headerRange.ParagraphFormat.LineSpacingRule = Microsoft.Office.Interop.Word.WdLineSpacing.wdLineSpaceSingle;
             }
             catch (Exception ex)
             {
@@ -459,11 +457,11 @@ namespace OutlookAddIn
 
                             find.Forward = true;
 
-                            // lastStart and currentStart hold the start positions of the two most
+                            // lastStart and previousStart hold the start positions of the two most
                             // recent hits. They let the loop detect when the search stops
                             // advancing or wraps back.
                             long lastStart = 0;
-                            long currentStart = 0;
+                            long previousStart = 0;
                             object missing = System.Type.Missing;
                             bool retVal = find.Execute(ref missing, ref missing, ref missing, ref missing, ref missing,
                                                        ref missing, ref missing, ref missing, ref missing, ref missing,
@@ -473,7 +471,7 @@ namespace OutlookAddIn
                             // The loop continues while the last hit lies after the one before it.
                             // The lastStart == 0 clause lets a first hit at position 0 through,
                             // before any earlier position is known.
-                            while (retVal && (currentStart < lastStart || lastStart == 0) && !canceled)
+                            while (retVal && (previousStart < lastStart || lastStart == 0) && !canceled)
                             {
                                 bool isValidContent = false;
                                 string rangeText = range.Text;
@@ -519,7 +517,7 @@ namespace OutlookAddIn
                                     // stopped advancing, so the loop ends.
                                     if (range.Start == lastStart)
                                         break;
-                                    currentStart = lastStart;
+                                    previousStart = lastStart;
                                     lastStart = range.Start;
                                 }
                             }
@@ -580,14 +578,14 @@ namespace OutlookAddIn
 
                         if (bookmark != null)
                         {
-                            Microsoft.Office.Interop.Word.Range rangea = bookmark.Range;
-                            if (rangea != null)
+                            Microsoft.Office.Interop.Word.Range bookmarkRange = bookmark.Range;
+                            if (bookmarkRange != null)
                             {
                                 // Header and footer bookmarks are skipped. Their text repeats on
                                 // many pages, so they have no single position. The continue
                                 // statements move on to the next bookmark, while break only leaves
                                 // the switch.
-                                switch (rangea.StoryType)
+                                switch (bookmarkRange.StoryType)
                                 {
                                     case WdStoryType.wdPrimaryHeaderStory:
                                         continue;
@@ -608,7 +606,7 @@ namespace OutlookAddIn
                                 // A bookmark is always handled as a single line, so at most one
                                 // item comes back and takes its position from the bookmark's first
                                 // and last characters.
-                                List<NavigationItem> navigationItems = GetNavigationItemsByLine(rangea, NavigationItemType.Bookmark, false);
+                                List<NavigationItem> navigationItems = GetNavigationItemsByLine(bookmarkRange, NavigationItemType.Bookmark, false);
                                 if (navigationItems != null && navigationItems.Count > 0)
                                 {
                                     foreach(Bookmark navigationItem in navigationItems)
@@ -726,10 +724,10 @@ namespace OutlookAddIn
 
                         // The line that ended the loop, which is the last line, is recorded here.
                         // Without this step the final line of every multi-line link would be lost.
-                        string sText2 = GetHeadingText(nextItemRange);
-                        if (string.IsNullOrEmpty(sText2) == false)
+                        string lastLineText = GetHeadingText(nextItemRange);
+                        if (string.IsNullOrEmpty(lastLineText) == false)
                         {
-                            navigationItem = CreateNavigationItem(itemType, sText2, pageNumber, nextTop, nextLeft, nextBottom, nextRight);
+                            navigationItem = CreateNavigationItem(itemType, lastLineText, pageNumber, nextTop, nextLeft, nextBottom, nextRight);
                             navigationItems.Add(navigationItem);
                         }
                     }
