@@ -69,13 +69,13 @@ namespace OutlookAddIn
 
                 if (input == SaveInput.SelectedText)
                 {
-                    bool copiedSuccesfully = false;
+                    bool copiedSuccessfully = false;
                     // The counter starts at -1 and the guard is tries < 10, so there are at most
                     // 11 attempts. With a 500 ms pause after each COM failure, the worst case
                     // waits about 5.5 seconds. If every attempt fails, the last failure reaches
                     // the outer catch, so nothing is opened from TempDocName.
                     int tries = -1;
-                    while (!copiedSuccesfully && tries < 10)
+                    while (!copiedSuccessfully && tries < 10)
                     {
                         tries++;
                         try
@@ -120,12 +120,12 @@ namespace OutlookAddIn
                             d.SaveAs2(saveLocation, addToRecentFiles, dummyValue, addToRecentFiles, embedFonts, allowSubstitutions, lockComments, password, addToMru, writePassword, readOnlyRecommended, allowSpaceCjkLatin, saveAsFormat, insertLineBreaks, encoding, embedLinguisticData, format);
                             Utils.WriteLog(ThisAddIn.LogMonitor.LogModules, ThisAddIn.LogMonitor.ModuleID, ThisAddIn.LogMonitor.IsEnabled, Utils.LogClient, System.IO.Path.GetFileName(StackFrame.GetFileName()), StackFrame.GetFileLineNumber(), "TRACE", "ContentManager: after save new doc as " + TempDocName);
 
-                            copiedSuccesfully = true;
+                            copiedSuccessfully = true;
                         }
                         catch (COMException) when (tries < 10)
                         {
                             Thread.Sleep(500);
-                            copiedSuccesfully = false;
+                            copiedSuccessfully = false;
                         }
                     }
                 }
