@@ -1,4 +1,4 @@
-// J2 (save as PDF): an e-mail taken through ContentManager in PrintEmail's order and written by
+// Saving as PDF: an e-mail taken through ContentManager in PrintEmail's order and written by
 // ContentWriter; then the rules the job rests on. Expected positions come from the Word stand-in's
 // fixed layout: margins 72, line height 15, char width 6, 43 lines a page, so a character on
 // document line L (0-based) at column C sits at top 72 + (L % 43) * 15, left 72 + C * 6, page L / 43 + 1.

@@ -1,4 +1,4 @@
-// J8, translations: Languages as ProductsMngmt.AddPrinter builds it (oem id, major version, the
+// Translations: Languages as ProductsMngmt.AddPrinter builds it (oem id, major version, the
 // licence's language list), reading the translation file where the installer puts it
 // (%ProgramFiles%\Prilaria\Office Add-In <major>\; under Mono with MONO_IOMAP=all that is
 // /Prilaria/Office Add-In <major>/) and the language from HKCU\SOFTWARE\Prilaria\novaPDF <major>\<oem id>.

@@ -1,5 +1,6 @@
-// J1's licence check: AddPrinter offers a printer only when GetKey reads pdfOutlook=1 from its
-// .lic file. These tests show GetKey's refusals; they write only .lic files that cannot pass.
+// The licence check of printer discovery: AddPrinter offers a printer only when GetKey reads
+// pdfOutlook=1 from its .lic file. These tests show GetKey's refusals; they write only .lic files
+// that cannot pass.
 using System;
 using System.Diagnostics;
 using System.IO;
