@@ -370,8 +370,7 @@ namespace OutlookAddIn
                 headerRange.Font.Name = "Segoe UI";
                 headerRange.Font.Color = WdColor.wdColorBlack;
                 headerRange.Bold = 1;
-                object labelStyle = Microsoft.Office.Interop.Word.WdBuiltinStyle.wdStyleNormal;
-                headerRange.set_Style(ref labelStyle);
+                headerRange.set_Style(ref docStyle);
                 headerRange.ParagraphFormat.SpaceAfter = 0.0f;
                 headerRange.ParagraphFormat.SpaceBefore = 0.0f;
                 headerRange.ParagraphFormat.LineSpacingRule = Microsoft.Office.Interop.Word.WdLineSpacing.wdLineSpaceSingle;
